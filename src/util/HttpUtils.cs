@@ -69,6 +69,7 @@ namespace ZENNEVEL.util
                         System.IO.StreamReader sr = new System.IO.StreamReader(res.GetResponseStream(), encoding);
 
                         result = sr.ReadToEnd();
+                        sr.Close();
                      }
 
                 }
@@ -168,6 +169,7 @@ namespace ZENNEVEL.util
                         System.IO.StreamReader sr = new System.IO.StreamReader(res.GetResponseStream(), encoding);
 
                         result = sr.ReadToEnd();
+                        sr.Close();
 
 
                     }

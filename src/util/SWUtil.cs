@@ -83,7 +83,7 @@ namespace ZENNEVEL.util
 
         public static double GetLevelForSignal(uint wlanSignalQuality)
         {
-            return (wlanSignalQuality / 2) - 100;
+            return (wlanSignalQuality / 2) - 100.0;
         }
 
         public static String GetMacByBssid(Wlan.WlanBssEntry wlanBssEntry)

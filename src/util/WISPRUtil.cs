@@ -139,7 +139,14 @@ namespace ZENNEVEL.util
             if (eForm != null)
             {
                 frmPreferences form = (frmPreferences)eForm;
-                form.changeLogoffButtons(enabled);
+                try
+                {
+                    form.changeLogoffButtons(enabled);
+                }
+                catch (InvalidOperationException)
+                {
+                    // A notification thread got here while the window was closing.
+                }
             }
         }
 
