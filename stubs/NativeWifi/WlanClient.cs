@@ -111,7 +111,7 @@ namespace NativeWifi
 
             public string InterfaceName { get { return name; } }
 
-            public NetworkInterface NetworkInterface { get { return new AirNetworkInterface(name, mac); } }
+            public NetworkInterface NetworkInterface { get { return new AirNetworkInterface(mac); } }
 
             public Wlan.WlanInterfaceState InterfaceState { get; private set; }
 
@@ -243,16 +243,12 @@ namespace NativeWifi
 
         private class AirNetworkInterface : NetworkInterface
         {
-            private readonly string name;
             private readonly PhysicalAddress mac;
 
-            public AirNetworkInterface(string name, PhysicalAddress mac)
+            public AirNetworkInterface(PhysicalAddress mac)
             {
-                this.name = name;
                 this.mac = mac;
             }
-
-            public override string Name { get { return name; } }
 
             public override PhysicalAddress GetPhysicalAddress()
             {
