@@ -168,13 +168,13 @@ namespace NativeWifi
             public void SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite)
             {
                 lock (savedProfiles)
-                    savedProfiles[ProfileValue(profileXml, "name")] = profileXml;
+                    savedProfiles[Load(profileXml).GetElementsByTagName("name")[0].InnerText] = profileXml;
             }
 
             // Joins the network in range whose SSID is the profile's.
             public void Connect(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile)
             {
-                string ssid = ProfileValue(GetProfileXml(profile), "SSIDConfig/SSID/name");
+                string ssid = Load(GetProfileXml(profile)).GetElementsByTagName("SSID")[0]["name"].InnerText;
                 foreach (Wlan.WlanAvailableNetwork network in networks)
                 {
                     if (Encoding.ASCII.GetString(network.dot11Ssid.SSID) == ssid)
@@ -230,14 +230,11 @@ namespace NativeWifi
                 }, null, seconds * 1000, seconds * 1000);
             }
 
-            private static string ProfileValue(string profileXml, string path)
+            private static XmlDocument Load(string profileXml)
             {
                 var doc = new XmlDocument();
                 doc.LoadXml(profileXml);
-                var ns = new XmlNamespaceManager(doc.NameTable);
-                ns.AddNamespace("p", doc.DocumentElement.NamespaceURI);
-                string prefixed = "p:" + path.Replace("/", "/p:");
-                return doc.DocumentElement.SelectSingleNode(prefixed, ns).InnerText;
+                return doc;
             }
         }
 
