@@ -19,6 +19,9 @@ namespace ZENNEVEL
 
         private bool _close = false;
         private System.Threading.Timer scanTimer;
+        // The client whose interfaces hold the listeners, kept so that they can be removed and
+        // keep getting notifications.
+        private WlanClient wlanClient;
 
         public frmPreferences()
         {
@@ -39,6 +42,7 @@ namespace ZENNEVEL
                 // tsbClose_Click sets _close before calling Close, so FormClosing lets this close
                 // through instead of turning it into a minimize.
                 tsbClose_Click(sender, e);
+                return;
             }
 
             //Check if WiFi card is disabled
@@ -47,6 +51,7 @@ namespace ZENNEVEL
                 // Only the result 2 (no adapter or unusable state) closes the form. The result 1
                 // (radio switched off) keeps it open with Scan disabled.
                 tsbClose_Click(sender, e);
+                return;
             }
             
             //showing any OS messages
@@ -89,6 +94,7 @@ namespace ZENNEVEL
             {
                 RegistryKey installedVersions = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP");
                 string[] nameSubKeys = installedVersions.GetSubKeyNames();
+                installedVersions.Close();
                 // The last subkey name is taken as the highest version, and its first character is
                 // dropped before parsing, so "v4.0" gives 4.0. The invariant culture keeps the dot
                 // as the decimal separator on every locale.
@@ -350,14 +356,17 @@ namespace ZENNEVEL
         {
             // Add event listeners to each interface on this system.
             bool winXP = OSUtil.isWinXP();
-            WlanClient client = new WlanClient();
-            foreach (WlanClient.WlanInterface wlanIface in client.Interfaces)
+            if (wlanClient == null)
+                wlanClient = new WlanClient();
+            foreach (WlanClient.WlanInterface wlanIface in wlanClient.Interfaces)
             {
                 // Interfaces that are NotReady get their handlers removed, even while active.
                 if (Convert.ToBoolean(Settings.Default["active"]) && wlanIface.InterfaceState != Wlan.WlanInterfaceState.NotReady)
                 {
-                    // The handlers are static methods, so the -= below with a new delegate removes
-                    // an equal one added here.
+                    // The handlers are static methods, so a -= with a new delegate removes an
+                    // equal one added before; removing first keeps a repeated call from adding
+                    // it twice.
+                    wlanIface.WlanConnectionNotification -= new WlanClient.WlanInterface.WlanConnectionNotificationEventHandler(ConnectionListener.wlanIface_WlanConnectionNotification);
                     wlanIface.WlanConnectionNotification += new WlanClient.WlanInterface.WlanConnectionNotificationEventHandler(ConnectionListener.wlanIface_WlanConnectionNotification);
                     if (winXP)
                     {
@@ -373,6 +382,7 @@ namespace ZENNEVEL
                     }
                     else
                     {
+                        wlanIface.WlanNotification -= new WlanClient.WlanInterface.WlanNotificationEventHandler(ScanListener.wlanIface_WlanNotification);
                         wlanIface.WlanNotification += new WlanClient.WlanInterface.WlanNotificationEventHandler(ScanListener.wlanIface_WlanNotification);
                     }
                     SWUtil.logToFile("Added Listeners");

@@ -123,7 +123,8 @@ class Hotspot(BaseHTTPRequestHandler):
         data = body.encode('utf-8')
         self.send_response(code)
         self.send_header('Content-Type', 'text/html; charset=utf-8')
-        self.send_header('Content-Length', str(len(data)))
+        if not self.server.no_length:
+            self.send_header('Content-Length', str(len(data)))
         self.end_headers()
         self.wfile.write(data)
 
@@ -136,9 +137,10 @@ def main():
     parser.add_argument('--port', type=int, default=8089)
     parser.add_argument('--cards', default=os.path.join(os.path.dirname(os.path.abspath(__file__)), 'cards.txt'))
     parser.add_argument('--no-wispr', action='store_true', help='the portal page has no WISPr message')
+    parser.add_argument('--no-length', action='store_true', help='replies have no Content-Length and end with the connection, as streamed pages do')
     args = parser.parse_args()
     server = ThreadingHTTPServer(('127.0.0.1', args.port), Hotspot)
-    server.cards, server.no_wispr = Cards(args.cards), args.no_wispr
+    server.cards, server.no_wispr, server.no_length = Cards(args.cards), args.no_wispr, args.no_length
     print('hotspot stand-in on 127.0.0.1:%d' % args.port, flush=True)
     server.serve_forever()
 

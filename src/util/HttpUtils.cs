@@ -58,9 +58,10 @@ namespace ZENNEVEL.util
                      * If the length of the returned content has zero length,
                      * there is no need to create reader. Reading from the reader
                      * is required in order to determine, whether the returned page
-                     * contains text.
+                     * contains text. A reply of unknown length (-1), e.g. a chunked one,
+                     * is read too.
                      */
-                    if (res != null && res.ContentLength > 0)
+                    if (res != null && res.ContentLength != 0)
                     {
 
                         Encoding encoding = Encoding.GetEncoding(UTF8);
@@ -71,6 +72,7 @@ namespace ZENNEVEL.util
                         result = sr.ReadToEnd();
                         sr.Close();
                      }
+                    res.Close();
 
                 }
                 catch (Exception e)
@@ -118,6 +120,13 @@ namespace ZENNEVEL.util
 
 
             HttpWebRequest req = (HttpWebRequest)WebRequest.CreateDefault(uri);
+
+            //add new headers, before the ones set below and before the request is written
+            if (headers != null)
+            {
+                req.Headers = headers;
+            }
+
             String mUserAgent = BrandUtil.getString3() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
             req.UserAgent = mUserAgent;
 
@@ -139,14 +148,6 @@ namespace ZENNEVEL.util
             OutputStream.Write(postBytes, 0, postBytes.Length);
             OutputStream.Close();
 
-            
-            //add new headers
-            if (headers != null)
-            {
-                req.Headers = headers;
-            }
-            
-
             while (retryCount < maxRetries && result == null)
             {
                 try
@@ -158,9 +159,10 @@ namespace ZENNEVEL.util
                      * If the length of the returned content has zero length,
                      * there is no need to create reader. Reading from the reader
                      * is required in order to determine, whether the returned page
-                     * contains text.
+                     * contains text. A reply of unknown length (-1), e.g. a chunked one,
+                     * is read too.
                      */
-                    if (res != null && res.ContentLength > 0)
+                    if (res != null && res.ContentLength != 0)
                     {
 
                         Encoding encoding = Encoding.GetEncoding(UTF8);
@@ -173,11 +175,12 @@ namespace ZENNEVEL.util
 
 
                     }
+                    res.Close();
 
                 }
                 catch (Exception e)
                 {
-                    if (retryCount > maxRetries)
+                    if (retryCount >= maxRetries)
                     {
                         throw e;
                     }

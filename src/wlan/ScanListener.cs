@@ -211,8 +211,8 @@ namespace ZENNEVEL.wlan
         }
 
         /// <summary>
-        /// Returns the state of the last interface checked, since each pass of the loop overwrites
-        /// status.
+        /// Returns true as soon as one interface is connected or busy; the interfaces after it are
+        /// not checked.
         /// </summary>
         private static Boolean isAlreadyConnected()
         {
@@ -263,6 +263,7 @@ namespace ZENNEVEL.wlan
                     {
                         WISPrUtil.showStatusLabel("Already connected to: " + wlanIface.CurrentConnection.profileName);
                     }
+                    break;
                 }
             }
             return status;

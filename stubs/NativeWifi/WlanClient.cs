@@ -1,10 +1,13 @@
 // Stand-in for the NativeWifi wrapper of Windows' native WLAN service, which does not exist here.
 // The air is read from the text file named by the environment variable WLAN_AIR, with the lines
-//   adapter NAME MAC on|off    the adapter (off: its software radio is off)
+//   adapter NAME MAC on|off    an adapter (off: its software radio is off); the lines below it,
+//                              up to the next adapter line, are its own
 //   network SSID QUALITY       a network in range, signal quality 0-100
 //   profile NAME               a profile Windows already holds
 //   autoscan SECONDS           the adapter scans by itself while it is disconnected
 // No file, or no adapter line: no adapter.
+// As in the wrapper, each client has interface objects of its own, and so handlers of its own,
+// over the adapters of the service; a notification reaches the handlers of every client.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,53 +21,49 @@ namespace NativeWifi
 {
     public class WlanClient
     {
-        // One object per adapter, whichever client asks for it, as the WLAN service has one.
-        private static readonly Dictionary<string, WlanInterface> adapters = new Dictionary<string, WlanInterface>();
+        // One adapter per name, whichever client asks for it, as the WLAN service has one.
+        private static readonly Dictionary<string, Adapter> adapters = new Dictionary<string, Adapter>();
 
         public WlanInterface[] Interfaces { get; private set; }
 
         public WlanClient()
         {
-            WlanInterface adapter = ReadAir();
-            Interfaces = adapter == null ? new WlanInterface[0] : new[] { adapter };
+            Interfaces = ReadAir().ConvertAll(adapter => new WlanInterface(adapter)).ToArray();
         }
 
-        private static WlanInterface ReadAir()
+        private static List<Adapter> ReadAir()
         {
+            var found = new List<Adapter>();
+            var lines = new Dictionary<Adapter, List<string[]>>();
             string file = Environment.GetEnvironmentVariable("WLAN_AIR");
             if (file == null || !File.Exists(file))
-                return null;
-            WlanInterface adapter = null;
-            var networks = new List<Wlan.WlanAvailableNetwork>();
-            var profiles = new List<string>();
-            int autoscan = 0;
-            foreach (string line in File.ReadAllLines(file))
+                return found;
+            string air;
+            // Shared, so that the file can be written again while a client reads it.
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                air = reader.ReadToEnd();
+            Adapter adapter = null;
+            foreach (string line in air.Split('\n'))
             {
-                string[] f = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] f = line.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 if (f.Length == 4 && f[0] == "adapter")
                 {
                     lock (adapters)
                     {
                         if (!adapters.TryGetValue(f[1], out adapter))
-                            adapters[f[1]] = adapter = new WlanInterface(f[1]);
+                            adapters[f[1]] = adapter = new Adapter(f[1]);
                     }
                     adapter.mac = PhysicalAddress.Parse(f[2].Replace(":", "").Replace("-", "").ToUpperInvariant());
                     adapter.radioOn = f[3] == "on";
+                    found.Add(adapter);
+                    lines[adapter] = new List<string[]>();
                 }
-                else if (f.Length == 3 && f[0] == "network")
-                    networks.Add(new Wlan.WlanAvailableNetwork { dot11Ssid = ToSsid(f[1]), wlanSignalQuality = uint.Parse(f[2]) });
-                else if (f.Length == 2 && f[0] == "profile")
-                    profiles.Add(f[1]);
-                else if (f.Length == 2 && f[0] == "autoscan")
-                    autoscan = int.Parse(f[1]);
+                else if (adapter != null)
+                    lines[adapter].Add(f);
             }
-            if (adapter != null)
-            {
-                adapter.networks = networks.ToArray();
-                adapter.airProfiles = profiles;
-                adapter.SetAutoscan(autoscan);
-            }
-            return adapter;
+            foreach (Adapter each in found)
+                each.Read(lines[each]);
+            return found;
         }
 
         private static Wlan.Dot11Ssid ToSsid(string name)
@@ -73,51 +72,131 @@ namespace NativeWifi
             return new Wlan.Dot11Ssid { SSID = bytes, SSIDLength = (uint)bytes.Length };
         }
 
+        // An adapter of the service: its state, and the interface objects that have handlers on it.
+        internal class Adapter
+        {
+            internal readonly string name;
+            internal PhysicalAddress mac;
+            internal bool radioOn;
+            internal Wlan.WlanAvailableNetwork[] networks;
+            internal List<string> airProfiles;
+            internal readonly Dictionary<string, string> savedProfiles = new Dictionary<string, string>();
+            internal string connectedProfile;
+            internal Wlan.WlanInterfaceState state = Wlan.WlanInterfaceState.Disconnected;
+            internal readonly List<WlanInterface> listeners = new List<WlanInterface>();
+            private int autoscanSeconds;
+            private Timer autoscanTimer;
+
+            internal Adapter(string name)
+            {
+                this.name = name;
+            }
+
+            internal void Read(List<string[]> lines)
+            {
+                var found = new List<Wlan.WlanAvailableNetwork>();
+                var profiles = new List<string>();
+                int autoscan = 0;
+                foreach (string[] f in lines)
+                {
+                    if (f.Length == 3 && f[0] == "network")
+                        found.Add(new Wlan.WlanAvailableNetwork { dot11Ssid = ToSsid(f[1]), wlanSignalQuality = uint.Parse(f[2]) });
+                    else if (f.Length == 2 && f[0] == "profile")
+                        profiles.Add(f[1]);
+                    else if (f.Length == 2 && f[0] == "autoscan")
+                        autoscan = int.Parse(f[1]);
+                }
+                networks = found.ToArray();
+                airProfiles = profiles;
+                SetAutoscan(autoscan);
+            }
+
+            // As the service does, notifications reach the handlers on another thread.
+            internal void Raise(Wlan.WlanNotificationCode code, Wlan.WlanConnectionNotificationData? connection)
+            {
+                var data = new Wlan.WlanNotificationData { NotificationCode = code };
+                WlanInterface[] heard;
+                lock (listeners)
+                    heard = listeners.ToArray();
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    foreach (WlanInterface listener in heard)
+                    {
+                        WlanInterface.WlanNotificationEventHandler notification = listener.notificationHandlers;
+                        WlanInterface.WlanConnectionNotificationEventHandler connectionNotification = listener.connectionHandlers;
+                        if (connection == null && notification != null)
+                            notification(data);
+                        if (connection != null && connectionNotification != null)
+                            connectionNotification(data, connection.Value);
+                    }
+                });
+            }
+
+            private void SetAutoscan(int seconds)
+            {
+                if (seconds == autoscanSeconds)
+                    return;
+                autoscanSeconds = seconds;
+                if (autoscanTimer != null)
+                    autoscanTimer.Dispose();
+                autoscanTimer = seconds <= 0 ? null : new Timer(_ =>
+                {
+                    try
+                    {
+                        if (state == Wlan.WlanInterfaceState.Disconnected && radioOn)
+                            new WlanInterface(this).Scan();
+                    }
+                    catch (Win32Exception)
+                    {
+                        // The radio was switched off in the file meanwhile.
+                    }
+                }, null, seconds * 1000, seconds * 1000);
+            }
+        }
+
         public class WlanInterface
         {
             public delegate void WlanNotificationEventHandler(Wlan.WlanNotificationData notifyData);
             public delegate void WlanConnectionNotificationEventHandler(Wlan.WlanNotificationData notifyData, Wlan.WlanConnectionNotificationData connNotifyData);
 
-            private readonly string name;
-            internal PhysicalAddress mac;
-            internal bool radioOn;
-            internal Wlan.WlanAvailableNetwork[] networks;
-            internal List<string> airProfiles;
-            private readonly Dictionary<string, string> savedProfiles = new Dictionary<string, string>();
-            private string connectedProfile;
-            private int autoscanSeconds;
-            private Timer autoscanTimer;
-            private WlanNotificationEventHandler notificationHandlers;
-            private WlanConnectionNotificationEventHandler connectionHandlers;
+            private readonly Adapter adapter;
+            internal WlanNotificationEventHandler notificationHandlers;
+            internal WlanConnectionNotificationEventHandler connectionHandlers;
 
-            internal WlanInterface(string name)
+            internal WlanInterface(Adapter adapter)
             {
-                this.name = name;
-                InterfaceState = Wlan.WlanInterfaceState.Disconnected;
+                this.adapter = adapter;
             }
 
-            // A handler already subscribed is not added a second time.
             public event WlanNotificationEventHandler WlanNotification
             {
-                add { lock (this) if (notificationHandlers == null || Array.IndexOf(notificationHandlers.GetInvocationList(), value) < 0) notificationHandlers += value; }
-                remove { lock (this) notificationHandlers -= value; }
+                add { lock (adapter.listeners) { notificationHandlers += value; Listen(); } }
+                remove { lock (adapter.listeners) { notificationHandlers -= value; Listen(); } }
             }
 
             public event WlanConnectionNotificationEventHandler WlanConnectionNotification
             {
-                add { lock (this) if (connectionHandlers == null || Array.IndexOf(connectionHandlers.GetInvocationList(), value) < 0) connectionHandlers += value; }
-                remove { lock (this) connectionHandlers -= value; }
+                add { lock (adapter.listeners) { connectionHandlers += value; Listen(); } }
+                remove { lock (adapter.listeners) { connectionHandlers -= value; Listen(); } }
             }
 
-            public string InterfaceName { get { return name; } }
+            // The adapter notifies this object while it has a handler.
+            private void Listen()
+            {
+                adapter.listeners.Remove(this);
+                if (notificationHandlers != null || connectionHandlers != null)
+                    adapter.listeners.Add(this);
+            }
 
-            public NetworkInterface NetworkInterface { get { return new AirNetworkInterface(mac); } }
+            public string InterfaceName { get { return adapter.name; } }
 
-            public Wlan.WlanInterfaceState InterfaceState { get; private set; }
+            public NetworkInterface NetworkInterface { get { return new AirNetworkInterface(adapter.mac); } }
+
+            public Wlan.WlanInterfaceState InterfaceState { get { return adapter.state; } }
 
             public Wlan.WlanConnectionAttributes CurrentConnection
             {
-                get { return new Wlan.WlanConnectionAttributes { profileName = connectedProfile }; }
+                get { return new Wlan.WlanConnectionAttributes { profileName = adapter.connectedProfile }; }
             }
 
             public Wlan.WlanRadioState RadioState
@@ -127,7 +206,7 @@ namespace NativeWifi
                     var phy = new Wlan.WlanPhyRadioState
                     {
                         dot11HardwareRadioState = Wlan.Dot11RadioState.On,
-                        dot11SoftwareRadioState = radioOn ? Wlan.Dot11RadioState.On : Wlan.Dot11RadioState.Off
+                        dot11SoftwareRadioState = adapter.radioOn ? Wlan.Dot11RadioState.On : Wlan.Dot11RadioState.Off
                     };
                     return new Wlan.WlanRadioState { PhyRadioState = new[] { phy } };
                 }
@@ -136,30 +215,30 @@ namespace NativeWifi
             public void Scan()
             {
                 ReadAir();
-                if (!radioOn)
-                    throw new Win32Exception("The radio of " + name + " is off.");
-                Raise(Wlan.WlanNotificationCode.ScanComplete, null);
+                if (!adapter.radioOn)
+                    throw new Win32Exception("The radio of " + adapter.name + " is off.");
+                adapter.Raise(Wlan.WlanNotificationCode.ScanComplete, null);
             }
 
             public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(int flags)
             {
-                return networks;
+                return adapter.networks;
             }
 
             public Wlan.WlanProfileInfo[] GetProfiles()
             {
-                var names = new List<string>(airProfiles);
-                lock (savedProfiles)
-                    names.AddRange(savedProfiles.Keys);
+                var names = new List<string>(adapter.airProfiles);
+                lock (adapter.savedProfiles)
+                    names.AddRange(adapter.savedProfiles.Keys);
                 return names.ConvertAll(n => new Wlan.WlanProfileInfo { profileName = n }).ToArray();
             }
 
             public string GetProfileXml(string profileName)
             {
-                lock (savedProfiles)
+                lock (adapter.savedProfiles)
                 {
                     string xml;
-                    if (!savedProfiles.TryGetValue(profileName, out xml))
+                    if (!adapter.savedProfiles.TryGetValue(profileName, out xml))
                         throw new Win32Exception("No profile " + profileName + ".");
                     return xml;
                 }
@@ -167,21 +246,21 @@ namespace NativeWifi
 
             public void SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite)
             {
-                lock (savedProfiles)
-                    savedProfiles[Load(profileXml).GetElementsByTagName("name")[0].InnerText] = profileXml;
+                lock (adapter.savedProfiles)
+                    adapter.savedProfiles[Load(profileXml).GetElementsByTagName("name")[0].InnerText] = profileXml;
             }
 
             // Joins the network in range whose SSID is the profile's.
             public void Connect(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile)
             {
                 string ssid = Load(GetProfileXml(profile)).GetElementsByTagName("SSID")[0]["name"].InnerText;
-                foreach (Wlan.WlanAvailableNetwork network in networks)
+                foreach (Wlan.WlanAvailableNetwork network in adapter.networks)
                 {
                     if (Encoding.ASCII.GetString(network.dot11Ssid.SSID) == ssid)
                     {
-                        connectedProfile = profile;
-                        InterfaceState = Wlan.WlanInterfaceState.Connected;
-                        Raise(Wlan.WlanNotificationCode.Connected, new Wlan.WlanConnectionNotificationData { dot11Ssid = network.dot11Ssid, profileName = profile });
+                        adapter.connectedProfile = profile;
+                        adapter.state = Wlan.WlanInterfaceState.Connected;
+                        adapter.Raise(Wlan.WlanNotificationCode.Connected, new Wlan.WlanConnectionNotificationData { dot11Ssid = network.dot11Ssid, profileName = profile });
                         return;
                     }
                 }
@@ -189,45 +268,9 @@ namespace NativeWifi
 
             public void Disconnect()
             {
-                connectedProfile = null;
-                InterfaceState = Wlan.WlanInterfaceState.Disconnected;
-                Raise(Wlan.WlanNotificationCode.Disconnected, new Wlan.WlanConnectionNotificationData());
-            }
-
-            // As the service does, notifications reach the handlers on another thread.
-            private void Raise(Wlan.WlanNotificationCode code, Wlan.WlanConnectionNotificationData? connection)
-            {
-                var data = new Wlan.WlanNotificationData { NotificationCode = code };
-                WlanNotificationEventHandler notification = notificationHandlers;
-                WlanConnectionNotificationEventHandler connectionNotification = connectionHandlers;
-                ThreadPool.QueueUserWorkItem(state =>
-                {
-                    if (connection == null && notification != null)
-                        notification(data);
-                    if (connection != null && connectionNotification != null)
-                        connectionNotification(data, connection.Value);
-                });
-            }
-
-            internal void SetAutoscan(int seconds)
-            {
-                if (seconds == autoscanSeconds)
-                    return;
-                autoscanSeconds = seconds;
-                if (autoscanTimer != null)
-                    autoscanTimer.Dispose();
-                autoscanTimer = seconds <= 0 ? null : new Timer(state =>
-                {
-                    try
-                    {
-                        if (InterfaceState == Wlan.WlanInterfaceState.Disconnected && radioOn)
-                            Scan();
-                    }
-                    catch (Win32Exception)
-                    {
-                        // The radio was switched off in the file meanwhile.
-                    }
-                }, null, seconds * 1000, seconds * 1000);
+                adapter.connectedProfile = null;
+                adapter.state = Wlan.WlanInterfaceState.Disconnected;
+                adapter.Raise(Wlan.WlanNotificationCode.Disconnected, new Wlan.WlanConnectionNotificationData());
             }
 
             private static XmlDocument Load(string profileXml)

@@ -38,6 +38,7 @@ namespace ZENNEVEL.Tests
             using (frmPreferences form = Ui.Open())
             {
                 Assert.Contains("No WiFi Adapter detected. The application will close!", Ui.Messages);
+                Assert.DoesNotContain("Your OS version is not supported!", Ui.Messages);
                 Assert.True(form.IsDisposed);
             }
         }
@@ -80,6 +81,7 @@ namespace ZENNEVEL.Tests
             {
                 Air.ScanAndWait(adapter);
                 Assert.Equal(Wlan.WlanInterfaceState.Connected, adapter.InterfaceState);
+                Ui.Raise(form, "btnSave_Click");
 
                 Ui.Control<CheckBox>(form, "cbActive").Checked = false;
                 Ui.Control<MaskedTextBox>(form, "mbAccessCode").Text = Hotspot.Known;
@@ -88,9 +90,11 @@ namespace ZENNEVEL.Tests
                 Ui.Raise(form, "btnSave_Click");
                 Assert.Equal(Wlan.WlanInterfaceState.Disconnected, adapter.InterfaceState);
 
-                // With the listeners removed, a scan no longer reaches ScanListener.
+                // With the listeners removed, however often they were added, a scan no longer
+                // reaches ScanListener.
+                var log = new SwLog();
                 Air.ScanAndWait(adapter);
-                Assert.NotEqual("Please check 'Active' and 'Auto Connect'", Ui.Status(form));
+                Assert.False(log.Has("Scan Action Received"));
             }
 
             Settings.Default.Reload();

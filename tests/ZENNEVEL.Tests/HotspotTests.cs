@@ -1,3 +1,5 @@
+using System.Collections.Specialized;
+using System.Net;
 using Xunit;
 using ZENNEVEL.logger;
 using ZENNEVEL.util;
@@ -26,6 +28,18 @@ namespace ZENNEVEL.Tests
                 HttpUtils.getUrl(LogoffUrl);
                 Assert.False(SWUtil.haveConnection());
                 Assert.NotNull(WISPrUtil.getWISPrXML(HttpUtils.getUrl(new WebLogger().BLOCKED_URL)));
+            }
+        }
+
+        [Fact]
+        public void RepliesWithoutLengthAndPostsWithHeadersAreRead()
+        {
+            Preferences.Set(Hotspot.Known);
+            using (new Hotspot("--no-length"))
+            {
+                Assert.Equal(WISPrConstants.WISPR_RESPONSE_CODE_LOGIN_SUCCEEDED, new WISPrLogger().login(Hotspot.Known, "", "HotspotTest").getResult());
+                var headers = new WebHeaderCollection { { "X-Client", "WISPr" } };
+                Assert.StartsWith("Premium;", HttpUtils.getUrlByPost(HttpUtils.CARD_STATUS_URL, new NameValueCollection { { "username", Hotspot.Known } }, headers));
             }
         }
 

@@ -1,5 +1,7 @@
 using NativeWifi;
 using Xunit;
+using ZENNEVEL.logger;
+using ZENNEVEL.util;
 using ZENNEVEL.wlan;
 
 namespace ZENNEVEL.Tests
@@ -37,6 +39,23 @@ namespace ZENNEVEL.Tests
         public void ScanPrefersSavedNetworkInRange()
         {
             Assert.Equal(Wlan.WlanInterfaceState.Disconnected, ScanIn("network HotspotTest 90\nnetwork CafeNet 70\nprofile CafeNet").InterfaceState);
+        }
+
+        [Fact]
+        public void ScanConnectsNothingWhileFirstAdapterIsLoggedIn()
+        {
+            Preferences.Set("");
+            WlanClient.WlanInterface first = Air.Write("network HotspotTest 90\nadapter second 00:1a:2b:3c:4d:5f on\nnetwork elrofenPlaza 90");
+            first.SetProfile(Wlan.WlanProfileFlags.AllUser, XMLUtils.createProfileXML(first.GetAvailableNetworkList(0)[0], "HotspotTest"), true);
+            first.Connect(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "HotspotTest");
+            using (new Hotspot())
+            {
+                new WISPrLogger().login(Hotspot.Known, "", "HotspotTest");
+                var log = new SwLog();
+                Air.Listen(first);
+                Air.ScanAndWait(first);
+                Assert.True(log.Has("it's already connected"));
+            }
         }
 
         [Fact]
