@@ -53,19 +53,19 @@ namespace ZENNEVEL.wlan
                 String macAddress = "";
 
                 //find the signal of connected network
-                bool found2 = false;
+                bool found = false;
                 WlanClient wlanClient = new WlanClient();
-                foreach (WlanClient.WlanInterface wlanIface1 in wlanClient.Interfaces)
+                foreach (WlanClient.WlanInterface wlanIface in wlanClient.Interfaces)
                 {
                     //find signal for  for connected network
-                    Wlan.WlanAvailableNetwork[] networks = wlanIface1.GetAvailableNetworkList(0);
+                    Wlan.WlanAvailableNetwork[] networks = wlanIface.GetAvailableNetworkList(0);
                     foreach (Wlan.WlanAvailableNetwork network in networks)
                     {
                         String ssidNet = SWUtil.GetStringForSSID(network.dot11Ssid);
                         if (ssid == ssidNet)
                         {
-                            interfaceName = wlanIface1.InterfaceName;
-                            macAddress = SWUtil.GetMacFromString(wlanIface1.NetworkInterface.GetPhysicalAddress().ToString());
+                            interfaceName = wlanIface.InterfaceName;
+                            macAddress = SWUtil.GetMacFromString(wlanIface.NetworkInterface.GetPhysicalAddress().ToString());
                             if (SWUtil.logSW)
                             {
                                 Console.WriteLine("ConnectionListener: Conected. SSID:" + ssid);
@@ -80,11 +80,11 @@ namespace ZENNEVEL.wlan
                             SWUtil.logToFile("Limited connection to: " + ssid + ", signal: " + network.wlanSignalQuality + "%");
                             WISPrUtil.showStatusLabel("Connected to: " + ssid + ", signal: " + network.wlanSignalQuality + "%");
                             WISPrUtil.showNotification("Limited connection to: " + ssid + ", signal: " + network.wlanSignalQuality + "%");
-                            found2 = true;
+                            found = true;
                             break;
                         }
                     }//foreach
-                    if (found2)
+                    if (found)
                     {
                         break;
                     }
@@ -100,8 +100,8 @@ namespace ZENNEVEL.wlan
                     SWUtil.logToFile("Active SW Network");
 
                     //check if app is active
-                    bool activ = (bool)Properties.Settings.Default["active"];
-                    if (activ)
+                    bool active = (bool)Properties.Settings.Default["active"];
+                    if (active)
                     {
                         string accesscode = Properties.Settings.Default["accesscode"].ToString();
                         if (accesscode.Length > 0)
@@ -134,7 +134,7 @@ namespace ZENNEVEL.wlan
                             SWUtil.logToFile("Accesscode not available!");
                             WISPrUtil.logoffSettings("Accesscode not available!");
                         }
-                    }//if (activ)
+                    }//if (active)
                     else
                     {
                         if (SWUtil.logSW)
