@@ -162,11 +162,11 @@ namespace ZENNEVEL.logger
 				if (retStr.Equals(WISPrConstants.WISPR_RESPONSE_CODE_LOGIN_FAILED))
 					retStr = "Login Failed";
 				else if (retStr.Equals(WISPrConstants.WISPR_NOT_PRESENT))
-					retStr = BrandUtil.getString1();
+					retStr = BrandUtil.getWISPrNotPresentMessage();
 				else if (retStr.Equals(WISPrConstants.WISPR_RESPONSE_CODE_INTERNAL_ERROR))
 					retStr = "Internal Error";
 				else if (retStr.Equals(WISPrConstants.WISPR_RESPONSE_CODE_RADIUS_ERROR))
-					retStr = BrandUtil.getString2();
+					retStr = BrandUtil.getRadiusErrorMessage();
 
 				SWUtil.logToFile("Error connecting to " + ssid + ". " + retStr);
 				WISPrUtil.showNotification(1000, "Connection", "Error connecting to " + ssid + ". " + retStr, ToolTipIcon.Error);

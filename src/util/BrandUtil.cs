@@ -71,7 +71,7 @@ namespace ZENNEVEL.util
         /// <summary>
         /// The three numbered brands share one text; only the default brand has its own wording.
         /// </summary>
-        public static string getString1()
+        public static string getWISPrNotPresentMessage()
         {
             switch (BrandUtil.brandId)
             {
@@ -88,7 +88,7 @@ namespace ZENNEVEL.util
                     return "WISPr not present";
             }            
         }
-        public static string getString2()
+        public static string getRadiusErrorMessage()
         {
             switch (BrandUtil.brandId)
             {
@@ -108,7 +108,7 @@ namespace ZENNEVEL.util
         /// <summary>
         /// The access label differs per brand, with the default label written without a space.
         /// </summary>
-        public static string getString3()
+        public static string getUserAgentName()
         {
             switch (BrandUtil.brandId)
             {

@@ -44,7 +44,7 @@ namespace ZENNEVEL.util
 
             System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)WebRequest.CreateDefault(uri);
 
-            String mUserAgent = BrandUtil.getString3() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
+            String mUserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
             req.UserAgent = mUserAgent;
 
             while (retryCount <= maxRetries && result == null)
@@ -127,7 +127,7 @@ namespace ZENNEVEL.util
                 req.Headers = headers;
             }
 
-            String mUserAgent = BrandUtil.getString3() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
+            String mUserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
             req.UserAgent = mUserAgent;
 
             req.Method = "POST";
