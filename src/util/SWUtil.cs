@@ -89,30 +89,26 @@ namespace ZENNEVEL.util
         public static String GetMacByBssid(Wlan.WlanBssEntry wlanBssEntry)
         {
             byte[] macAddr = wlanBssEntry.dot11Bssid;
-            var macAddrLen = (uint)macAddr.Length;
-            var str = new string[(int)macAddrLen];
-            for (int i = 0; i < macAddrLen; i++)
+            var str = new string[macAddr.Length];
+            for (int i = 0; i < macAddr.Length; i++)
             {
                 str[i] = macAddr[i].ToString("x2");
 
             }
-            var macAddressString = string.Join("", str);
-            return macAddressString;
+            return string.Join("", str);
 
         }
 
-        public static String GetMacBySsid(Wlan.Dot11Ssid wlanSsid)
+        public static String GetHexForSSID(Wlan.Dot11Ssid wlanSsid)
         {
-            byte[] macAddr = wlanSsid.SSID;
-            var macAddrLen = (uint)wlanSsid.SSIDLength;
-            var str = new string[(int)macAddrLen];
-            for (int i = 0; i < macAddrLen; i++)
+            byte[] ssidBytes = wlanSsid.SSID;
+            var str = new string[wlanSsid.SSIDLength];
+            for (int i = 0; i < wlanSsid.SSIDLength; i++)
             {
-                str[i] = macAddr[i].ToString("x2");
+                str[i] = ssidBytes[i].ToString("x2");
 
             }
-            var macAddressString = string.Join("", str);
-            return macAddressString;
+            return string.Join("", str);
 
         }
 

@@ -138,7 +138,7 @@ namespace ZENNEVEL.util
             xmlWriter.WriteStartElement("SSIDConfig");
             xmlWriter.WriteStartElement("SSID");
             // The SSID goes in both hex and plain form inside one SSID element.
-            xmlWriter.WriteElementString("hex",SWUtil.GetMacBySsid(n.dot11Ssid));
+            xmlWriter.WriteElementString("hex",SWUtil.GetHexForSSID(n.dot11Ssid));
             xmlWriter.WriteElementString("name", SWUtil.GetStringForSSID(n.dot11Ssid));
             xmlWriter.WriteEndElement();
             xmlWriter.WriteEndElement();
