@@ -80,7 +80,7 @@ namespace ZENNEVEL
             // Brand 0 keeps the title, icons and logo set in the designer.
             if (BrandUtil.brandId != 0)
             {
-                Text = BrandUtil.getFormTitle(); ;
+                Text = BrandUtil.getFormTitle();
                 Icon = BrandUtil.getIcon();
                 pbLogo.Image = BrandUtil.getLogo();
                 notifyIcon1.Icon = BrandUtil.getIcon();
@@ -149,9 +149,9 @@ namespace ZENNEVEL
                             SWUtil.logToFile("Found interface. SoftwareState: " +
                                 wlanIface.RadioState.PhyRadioState[0].dot11SoftwareRadioState);
 
-                            /* values can be 1 and 2 */
-                            if ((UInt32)wlanIface.RadioState.PhyRadioState[0].dot11HardwareRadioState == 0 ||
-                                (UInt32)wlanIface.RadioState.PhyRadioState[0].dot11SoftwareRadioState == 0)
+                            /* values can be On and Off */
+                            if (wlanIface.RadioState.PhyRadioState[0].dot11HardwareRadioState == Wlan.Dot11RadioState.Unknown ||
+                                wlanIface.RadioState.PhyRadioState[0].dot11SoftwareRadioState == Wlan.Dot11RadioState.Unknown)
                             {
                                 SWUtil.logToFile("Found interface. State Unknown");
                                 retVal = 2;
