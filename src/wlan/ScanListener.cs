@@ -28,9 +28,9 @@ namespace ZENNEVEL.wlan
         {
             //throttle incoming messages
             DateTime now = DateTime.Now;
-            // DateTime ticks are 100 ns, so dividing by 10000 gives milliseconds, e.g. 10,000,000
-            // ticks = 1000 ms.
-            long millis = now.Ticks / 10000;
+            // DateTime ticks are 100 ns, so dividing by TicksPerMillisecond (10000) gives
+            // milliseconds, e.g. 10,000,000 ticks = 1000 ms.
+            long millis = now.Ticks / TimeSpan.TicksPerMillisecond;
             if (SWUtil.logSW)
             {
                 Console.WriteLine("wlanIface_WlanNotification: Action Received: " + notifyData.NotificationCode);
@@ -108,7 +108,7 @@ namespace ZENNEVEL.wlan
                         }
                         // Stamped again after the work, so the 10 s gap counts from the end of a
                         // slow scan, not its start.
-                        lastCalled = System.DateTime.Now.Ticks / 10000;
+                        lastCalled = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     }
                 }
                 else
@@ -120,7 +120,7 @@ namespace ZENNEVEL.wlan
             {
                 if (SWUtil.logSW) { System.Console.WriteLine("ScanListener: Events to close, ignoring."); }
                 // Seconds since the last handled call, e.g. a gap of 4500 ms prints 4s.
-                if (SWUtil.logSWL) { System.Console.WriteLine("Another scan called in " + (((now.Ticks / 10000) - lastCalled) / 1000) + "s"); }
+                if (SWUtil.logSWL) { System.Console.WriteLine("Another scan called in " + (((now.Ticks / TimeSpan.TicksPerMillisecond) - lastCalled) / 1000) + "s"); }
             }
         }
 
@@ -130,7 +130,7 @@ namespace ZENNEVEL.wlan
         {
             //throttle incoming messages
             DateTime now = DateTime.Now;
-            long millis = now.Ticks / 10000;
+            long millis = now.Ticks / TimeSpan.TicksPerMillisecond;
             if (SWUtil.logSW) { System.Console.WriteLine("scanXP: Action Received."); }
             SWUtil.logToFile("WinXP Scan Complete Received");
 
@@ -192,7 +192,7 @@ namespace ZENNEVEL.wlan
                             if (SWUtil.logSWL) { System.Console.WriteLine("Not connecting because a prefered network is available or it's already connected"); }
                             SWUtil.logToFile("scanXP:Not connecting because a prefered network is available or it's already connected");
                         }
-                        lastCalled = System.DateTime.Now.Ticks / 10000;
+                        lastCalled = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                         // Returns here so the settings prompt below is shown only when a setting
                         // is off.
                         return;
@@ -205,8 +205,8 @@ namespace ZENNEVEL.wlan
             else
             {
                 if (SWUtil.logSW) { System.Console.WriteLine("ScanListener: Events to close, ignoring."); }
-                if (SWUtil.logSWL) { System.Console.WriteLine("Another scan called in " + (((now.Ticks / 10000) - lastCalled) / 1000) + "s"); }
-                SWUtil.logToFile("scanXP:Another scan called in " + (((now.Ticks / 10000) - lastCalled) / 1000) + "s");
+                if (SWUtil.logSWL) { System.Console.WriteLine("Another scan called in " + (((now.Ticks / TimeSpan.TicksPerMillisecond) - lastCalled) / 1000) + "s"); }
+                SWUtil.logToFile("scanXP:Another scan called in " + (((now.Ticks / TimeSpan.TicksPerMillisecond) - lastCalled) / 1000) + "s");
             }
         }
 
