@@ -60,14 +60,14 @@ namespace ZENNEVEL.wlan
                         // connecting and no saved non-hotspot network is in range.
                         if (!isAlreadyConnected() && !isAnyPreferedNetworkAvailable())
                         {
-                            Object[] OConn = getSWNetwork();
+                            Object[] swNetwork = getSWNetwork();
 
                             // Null means no supported hotspot with a strong enough signal was
                             // found.
-                            if (OConn != null)
+                            if (swNetwork != null)
                             {
-                                WlanClient.WlanInterface sc_wlanIface = (WlanClient.WlanInterface)OConn[0];
-                                Wlan.WlanAvailableNetwork network = (Wlan.WlanAvailableNetwork)OConn[1];
+                                WlanClient.WlanInterface sc_wlanIface = (WlanClient.WlanInterface)swNetwork[0];
+                                Wlan.WlanAvailableNetwork network = (Wlan.WlanAvailableNetwork)swNetwork[1];
                                 string ssid = SWUtil.GetStringForSSID(network.dot11Ssid);
                                 double level = SWUtil.GetLevelForSignal(network.wlanSignalQuality);
 
@@ -150,12 +150,12 @@ namespace ZENNEVEL.wlan
                     {
                         if (!isAlreadyConnected() && !isAnyPreferedNetworkAvailable())
                         {
-                            Object[] OConn = getSWNetwork();
+                            Object[] swNetwork = getSWNetwork();
 
-                            if (OConn != null)
+                            if (swNetwork != null)
                             {
-                                WlanClient.WlanInterface sc_wlanIface = (WlanClient.WlanInterface)OConn[0];
-                                Wlan.WlanAvailableNetwork network = (Wlan.WlanAvailableNetwork)OConn[1];
+                                WlanClient.WlanInterface sc_wlanIface = (WlanClient.WlanInterface)swNetwork[0];
+                                Wlan.WlanAvailableNetwork network = (Wlan.WlanAvailableNetwork)swNetwork[1];
                                 string ssid = SWUtil.GetStringForSSID(network.dot11Ssid);
                                 double level = SWUtil.GetLevelForSignal(network.wlanSignalQuality);
 
