@@ -11,7 +11,7 @@ namespace ZENNEVEL.util
     {
         public static ZENNEVEL.handler.WISPrInfoHandler parseInfoXML(string inXML)
         {
-            ZENNEVEL.handler.WISPrInfoHandler oXML = new ZENNEVEL.handler.WISPrInfoHandler();
+            ZENNEVEL.handler.WISPrInfoHandler wisprInfo = new ZENNEVEL.handler.WISPrInfoHandler();
 
             //First Step Get the Information of the WISP
             //Create a XML op the second information step
@@ -24,21 +24,21 @@ namespace ZENNEVEL.util
             // Matching is by exact, case-sensitive tag name, taking only the first element; a
             // missing tag leaves the field empty.
             XmlNodeList elemList = doc.GetElementsByTagName("AccessProcedure");
-            if (elemList != null && elemList.Count > 0) { oXML.setAccessProcedure(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setAccessProcedure(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("LoginURL");
-            if (elemList != null && elemList.Count > 0) { oXML.setLoginURL(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setLoginURL(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("AbortLoginURL");
-            if (elemList != null && elemList.Count > 0) { oXML.setAbortLoginURL(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setAbortLoginURL(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("MessageType");
-            if (elemList != null && elemList.Count > 0) { oXML.setMessageType(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setMessageType(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("ResponseCode");
-            if (elemList != null && elemList.Count > 0) { oXML.setResponseCode(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setResponseCode(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("AccessLocation");
-            if (elemList != null && elemList.Count > 0) { oXML.setAccessLocation(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setAccessLocation(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("LocationName");
-            if (elemList != null && elemList.Count > 0) { oXML.setLocationName(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprInfo.setLocationName(elemList[0].InnerText); }
 
-            return oXML;
+            return wisprInfo;
         }
         /// <summary>
         /// Reads the final login reply; fields not found keep whatever WISPrResponseHandler starts
@@ -46,7 +46,7 @@ namespace ZENNEVEL.util
         /// </summary>
         public static ZENNEVEL.handler.WISPrResponseHandler parseResponseXML(string inXML)
         {
-            ZENNEVEL.handler.WISPrResponseHandler oXML = new ZENNEVEL.handler.WISPrResponseHandler();
+            ZENNEVEL.handler.WISPrResponseHandler wisprResponse = new ZENNEVEL.handler.WISPrResponseHandler();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(inXML);
@@ -54,7 +54,7 @@ namespace ZENNEVEL.util
             //This is the final step. 
             //Get the response code.
             XmlNodeList elemList = doc.GetElementsByTagName("ResponseCode");
-            if (elemList != null && elemList.Count > 0) { oXML.setResponseCode(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprResponse.setResponseCode(elemList[0].InnerText); }
 
             //The meaning of the various response codes are defined as :
             //0 – Successful Login/ Logoff WISPr Client only. Some providers use for custom error messages.
@@ -110,15 +110,15 @@ namespace ZENNEVEL.util
             //   The receiver of the logoff request will need to route the request internally
 
             elemList = doc.GetElementsByTagName("LogoffURL");
-            if (elemList != null && elemList.Count > 0) { oXML.setLogoffURL(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprResponse.setLogoffURL(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("ReplyMessage");
-            if (elemList != null && elemList.Count > 0) { oXML.setReplyMessage(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprResponse.setReplyMessage(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("MessageType");
-            if (elemList != null && elemList.Count > 0) { oXML.setMessageType(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprResponse.setMessageType(elemList[0].InnerText); }
             elemList = doc.GetElementsByTagName("RedirectionURL");
-            if (elemList != null && elemList.Count > 0) { oXML.setRedirectionURL(elemList[0].InnerText); }
+            if (elemList != null && elemList.Count > 0) { wisprResponse.setRedirectionURL(elemList[0].InnerText); }
 
-            return oXML;
+            return wisprResponse;
         }
 
         /// <summary>
