@@ -44,8 +44,7 @@ namespace ZENNEVEL.util
 
             System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)WebRequest.CreateDefault(uri);
 
-            String mUserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
-            req.UserAgent = mUserAgent;
+            req.UserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
 
             while (retryCount <= maxRetries && result == null)
             {
@@ -127,8 +126,7 @@ namespace ZENNEVEL.util
                 req.Headers = headers;
             }
 
-            String mUserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
-            req.UserAgent = mUserAgent;
+            req.UserAgent = BrandUtil.getUserAgentName() + "; wispr; (" + Environment.OSVersion.VersionString + "; U;)";
 
             req.Method = "POST";
             req.CookieContainer = null;
